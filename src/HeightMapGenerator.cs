@@ -99,9 +99,7 @@ public class HeightMapGenerator : MonoBehaviour
         NativeArray<float> brush = CreateBrush(erosionData.particleBrushSize);
         NativeArray<int2> positions = GetRandomPositions(erosionBrush, mapSize);
         NativeArray<float> hardnessMap = CreateHardnessMap(heightMap, erosionData.useHardnessMap);
-        // The job's brush edge is one cell shorter than the 2*size grid CreateBrush builds, so it
-        // reads only part of the weights.
-        int mapPositionSize = erosionData.particleBrushSize * 2 - 1;
+        int mapPositionSize = erosionData.particleBrushSize * 2;
 
         HydraulicErosionJob erosionJob = new HydraulicErosionJob
         {
@@ -142,7 +140,7 @@ public class HeightMapGenerator : MonoBehaviour
         NativeArray<float> brush = CreateBrush(erosionData.particleBrushSize);
         NativeArray<int2> positions = GetRandomPositions(erosionBrush, mapSize);
         NativeArray<float> hardnessMap = CreateHardnessMap(heightMap, erosionData.useHardnessMap);
-        int mapPositionSize = erosionData.particleBrushSize * 2 - 1;
+        int mapPositionSize = erosionData.particleBrushSize * 2;
 
         HydraulicErosionJob erosionJob = new HydraulicErosionJob
         {
@@ -225,7 +223,7 @@ public class HeightMapGenerator : MonoBehaviour
         erosionShader.SetFloat("startWater", erosionData.startWater);
         erosionShader.SetFloat("startSpeed", erosionData.startSpeed);
 
-        int mapPositionSise = erosionData.particleBrushSize * 2 - 1;
+        int mapPositionSise = erosionData.particleBrushSize * 2;
         erosionShader.SetInt("brushEdgeLength", mapPositionSise);
         erosionShader.SetInt("mapSize", mapSize);
 

@@ -25,9 +25,8 @@ public struct HeightMapJob : IJobParallelFor, IDisposable
         float amplitude = 1;
         float scale = initScale;
         float noiseHeight = 0;
-        // Starts at 1 for the first octave; after the loop it holds the total of all amplitudes
-        // plus the one after the last octave.
-        float amplitudeSum = 1;
+        // After the loop it holds the total of the amplitudes used.
+        float amplitudeSum = 0;
         // Maps the cell into -1..1 so scale acts around the map centre.
         float2 halfPosValue = new float2(x / (float)mapSize, y / (float)mapSize) * 2f - 1f;
 
@@ -46,9 +45,9 @@ public struct HeightMapJob : IJobParallelFor, IDisposable
                     break;
             }
 
+            amplitudeSum += amplitude;
             amplitude *= persistance;
             scale *= lacunarity;
-            amplitudeSum += amplitude;
         }
 
         // Dividing by the amplitude sum keeps heights near the range of a single octave regardless

@@ -57,7 +57,7 @@ public struct HydraulicErosionJob : IJobParallelFor, IDisposable
             float currentHeight = CalculateHeight(centerPos, offset);
 
             // Calculate direction with inertia and checke it
-            dir = lerp(dir, -gradient, inertia);
+            dir = lerp(-gradient, dir, inertia);
             if (dir.x == 0 && dir.y == 0)
                 break;
 

@@ -447,8 +447,8 @@ public class Manager : MonoBehaviour
             {
                 sb.AppendLine(testResults[r]);
             }
-            // Colons are not allowed in Windows file names.
-            string date = DateTime.Now.ToString().Replace(':', '-');
+            // Colons are not allowed in Windows file names, nor slashes in any.
+            string date = DateTime.Now.ToString().Replace(':', '-').Replace('/', '-');
             // A relative path, so the file lands in the process working directory.
             File.WriteAllText("Test results " + date + ".txt", sb.ToString());
         }

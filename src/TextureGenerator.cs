@@ -8,7 +8,7 @@ public class TextureGenerator : MonoBehaviour
 
     public void SaveTexture(string fileName)
     {
-        string dirPath = Application.dataPath + "./";
+        string dirPath = Application.dataPath + "/";
 
         byte[] bytes = texture.EncodeToPNG();
         File.WriteAllBytes(dirPath + fileName, bytes);

@@ -66,6 +66,19 @@ public class GeneratorTests
     }
 
     [Fact]
+    public void OneOctaveMapIsTheNoiseItself()
+    {
+        UnityEngine.Random.InitState(7);
+        var offset = new float2(UnityEngine.Random.Range(-10000f, 10000f), UnityEngine.Random.Range(-10000f, 10000f));
+        float[] map = NoiseMap(16, NoiseType.Perlin, octaves: 1);
+        for (int i = 0; i < map.Length; i++)
+        {
+            var position = new float2(i % 16 / 16f, i / 16 / 16f) * 2f - 1f;
+            Assert.Equal(noise.cnoise(position * 2f + offset), map[i], 5);
+        }
+    }
+
+    [Fact]
     public void ErosionChangesTheMapWhereDropletsRun()
     {
         float[] map = NoiseMap(64);
@@ -73,16 +86,35 @@ public class GeneratorTests
         Assert.True(map.Zip(eroded).Count(p => p.First != p.Second) > 100);
 
         // A circle brush starts droplets within radius * 10 cells; each runs one step and erodes
-        // within the brush.
+        // the 3 cells around it on each axis.
         var circle = new ErosionBrush { brushType = ErosionBrushType.Circle, particlesCount = 200, point = new Vector2(40, 20), radius = 1 };
         eroded = Erode(map, Rain(maxLifeTime: 1), circle, 64);
-        float reach = circle.radius * 10 + 3 + 1;
+        float reach = circle.radius * 10 + 4 * MathF.Sqrt(2);
         for (int i = 0; i < map.Length; i++)
         {
             float distance = math.length(new float2(i % 64 - circle.point.x, i / 64 - circle.point.y));
             if (distance > reach) Assert.Equal(map[i], eroded[i]);
         }
         Assert.NotEqual(map, eroded);
+    }
+
+    [Fact]
+    public void ErosionRunsAtInertiaZero()
+    {
+        float[] map = NoiseMap(64);
+        Assert.NotEqual(map, Erode(map, Rain(inertia: 0), new ErosionBrush { particlesCount = 500 }, 64));
+    }
+
+    [Fact]
+    public void BrushWeightsAppliedSumToOne()
+    {
+        // One droplet runs one step down the ramp and erodes the full height drop of one cell.
+        var data = Rain(maxLifeTime: 1);
+        data.erodeSpeed = 1;
+        var brush = new ErosionBrush { brushType = ErosionBrushType.Circle, particlesCount = 1, point = new Vector2(32, 32), radius = 0.1f };
+        float[] map = Ramp(64);
+        float[] eroded = Erode(map, data, brush, 64);
+        Assert.Equal(1 / 63.0, map.Zip(eroded).Sum(p => (double)p.First - p.Second), 5);
     }
 
     [Fact]

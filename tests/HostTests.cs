@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using Unity.Mathematics;
 using UnityEngine;
@@ -68,13 +70,14 @@ public class HostTests
         host.Command("mouse 0 640 360");
         float[] after = Heights(host);
 
-        // Droplets start within 20 cells, run 30 steps and erode 3 cells around them.
+        // Droplets start within 20 cells, run 30 steps and erode 3 cells around them; the second
+        // frame's ray meets the eroded mesh a few cells off.
         int changed = 0;
         for (int i = 0; i < after.Length; i++)
         {
             if (after[i] == before[i]) continue;
             changed++;
-            Assert.True(math.length(new float2(i % 256, i / 256) - hitCell) < 56);
+            Assert.True(math.length(new float2(i % 256, i / 256) - hitCell) < 64);
         }
         Assert.True(changed > 100);
     }
@@ -125,5 +128,28 @@ public class HostTests
         host.Command("wait");
         host.Command("screen");
         Assert.Equal(new[] { "Label: Map Generation:", "Label: Erosion:" }, GUI.controls.Where(c => c.EndsWith("n:")));
+    }
+
+    [Fact]
+    public void SaveTextureWritesThePng()
+    {
+        File.Delete("Saved map.png");
+        Run("set Mesh Size = 64", "click Generate", "click Map", "set Texture Name = Saved map", "click Save Texture");
+        byte[] png = File.ReadAllBytes("Saved map.png");
+        // The PNG header holds the width and height, big-endian, from byte 16.
+        Assert.Equal(new byte[] { 0, 0, 0, 64, 0, 0, 0, 64 }, png.Skip(16).Take(8));
+    }
+
+    [Fact]
+    public void SaveResultsWritesTheRows()
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        foreach (string old in Directory.GetFiles(".", "Test results *.txt"))
+            File.Delete(old);
+        Run("click Profile", "set Batches = 1", "set Map Sizes = 64", "click Test Height Map", "wait", "click Save results");
+        string results = File.ReadAllText(Directory.GetFiles(".", "Test results *.txt").Single());
+        Assert.StartsWith(SystemInfo.processorType, results);
+        Assert.Contains("Map Generation:", results);
+        Assert.Contains("\n64; ", results.Replace("\r", ""));
     }
 }
