@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 
 public class Host
@@ -125,14 +126,19 @@ public class Host
         }
     }
 
+    /// <summary>
+    /// Runs one frame, at most 60 a second.
+    /// </summary>
     public void Frame()
     {
+        long frameEnd = Environment.TickCount64 + 1000 / 60;
         Time.NextFrame();
         Send("Update");
         Send("LateUpdate");
         GUI.BeginPass();
         Send("OnGUI");
         Send("StepCoroutines");
+        Thread.Sleep((int)Math.Max(0, frameEnd - Environment.TickCount64));
     }
 
     /// <summary>
