@@ -14,7 +14,6 @@ public class Host
     public readonly Transform cameraTransform;
     public readonly MeshGenerator meshGenerator;
     public readonly TextureGenerator textureGenerator;
-    public readonly HeightMapGenerator heightMapGenerator;
     readonly List<MonoBehaviour> m_Behaviours = new List<MonoBehaviour>();
 
     public static void Main()
@@ -28,7 +27,7 @@ public class Host
             {
                 host.Command(line);
             }
-            catch (FormatException e)
+            catch (Exception e)
             {
                 Console.WriteLine(e.Message);
             }
@@ -58,7 +57,7 @@ public class Host
         meshGenerator = terrain.AddComponent<MeshGenerator>();
 
         var generators = new GameObject("Generators");
-        heightMapGenerator = generators.AddComponent<HeightMapGenerator>();
+        var heightMapGenerator = generators.AddComponent<HeightMapGenerator>();
         heightMapGenerator.heightMapShader = new ComputeShader(Path.Combine(dir, "Shaders", "HeightMap.compute"));
         heightMapGenerator.erosionShader = new ComputeShader(Path.Combine(dir, "Shaders", "Erosion.compute"));
         textureGenerator = generators.AddComponent<TextureGenerator>();
@@ -72,7 +71,7 @@ public class Host
         manager.erosionDataPresets = LoadPresets<ErosionData>(Path.Combine(dir, "Presets", "Erosion"));
 
         m_Behaviours.AddRange(new MonoBehaviour[] { meshGenerator, heightMapGenerator, textureGenerator, manager });
-        Send("Awake");
+        Send(b => b.SendMessage("Awake"));
     }
 
     /// <summary>
@@ -108,16 +107,13 @@ public class Host
     /// <summary>
     /// Calls the message on each behaviour. An exception is printed and the frame goes on.
     /// </summary>
-    void Send(string message)
+    void Send(Action<MonoBehaviour> message)
     {
         foreach (var behaviour in m_Behaviours)
         {
             try
             {
-                if (message == "StepCoroutines")
-                    behaviour.StepCoroutines();
-                else
-                    behaviour.SendMessage(message);
+                message(behaviour);
             }
             catch (Exception e)
             {
@@ -133,11 +129,11 @@ public class Host
     {
         long frameEnd = Environment.TickCount64 + 1000 / 60;
         Time.NextFrame();
-        Send("Update");
-        Send("LateUpdate");
+        Send(b => b.SendMessage("Update"));
+        Send(b => b.SendMessage("LateUpdate"));
         GUI.BeginPass();
-        Send("OnGUI");
-        Send("StepCoroutines");
+        Send(b => b.SendMessage("OnGUI"));
+        Send(b => b.StepCoroutines());
         Thread.Sleep((int)Math.Max(0, frameEnd - Environment.TickCount64));
     }
 

@@ -39,6 +39,8 @@ namespace UnityEngine
 
     public class ComputeShader : Object
     {
+        // The kernel's source and parameters are kept, not run.
+        readonly string m_Source;
         readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
 
         /// <summary>
@@ -47,10 +49,8 @@ namespace UnityEngine
         public ComputeShader(string path)
         {
             name = Path.GetFileNameWithoutExtension(path);
-            source = File.ReadAllText(path);
+            m_Source = File.ReadAllText(path);
         }
-
-        public string source { get; }
 
         public void SetInt(string name, int value) => m_Values[name] = value;
         public void SetFloat(string name, float value) => m_Values[name] = value;
