@@ -181,8 +181,11 @@ public class Host
                     while (m_Behaviours.Any(b => b.runningCoroutines > 0))
                         Frame();
                 }
-                for (int i = rest == "" ? 0 : int.Parse(rest); i > 0; i--)
-                    Frame();
+                else
+                {
+                    for (int i = int.Parse(rest); i > 0; i--)
+                        Frame();
+                }
                 break;
             case "screen":
                 Frame();

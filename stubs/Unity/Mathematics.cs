@@ -98,7 +98,7 @@ namespace Unity.Mathematics
         public static float length(float2 v) => sqrt(dot(v, v));
         public static float2 normalize(float2 v) => v * (1f / length(v));
         public static float3 normalize(float3 v) => (1f / sqrt(dot(v, v))) * v;
-        public static float3 cross(float3 a, float3 b) => new float3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
+        public static float3 cross(float3 a, float3 b) => Vector3.Cross(a, b);
     }
 
     /// <summary>
