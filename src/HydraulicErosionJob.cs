@@ -123,7 +123,7 @@ public struct HydraulicErosionJob : IJobParallelFor, IDisposable
             }
 
             // Update speed and water
-            speed = sqrt(max(0, speed * speed + deltaHeight * gravity));
+            speed = sqrt(max(0, speed * speed - deltaHeight * gravity));
             water *= (1 - evaporateSpeed);
         }
     }

@@ -20,6 +20,7 @@ public static class Layout
         m_ColumnWidth = panelWidth / columnsCount;
         m_ScrollPos = GUI.BeginScrollView(new Rect(0, 0, panelWidth + 25, Screen.height), m_ScrollPos, new Rect(0, 0, panelWidth, m_Current.y));
         m_Current = new Rect(0, 0, m_ColumnWidth, RowHeight);
+        m_NextRowHeight = RowHeight;
         m_Columns = columnsCount;
         m_CurrentColumn = 0;
         return m_Current;

@@ -350,6 +350,8 @@ public class Manager : MonoBehaviour
     // refreshes mesh
     private void ErodeHeightMap()
     {
+        // After the size slider moved, the map is made anew at the new size before it is eroded.
+        if (heightMap == null || heightMap.Length != meshSize * meshSize) GenerateMesh();
         // The same seed text replays the same random sequence. With a random seed the state simply
         // carries on.
         if (!useRandomSeed) UnityEngine.Random.InitState(seed.GetHashCode());
@@ -386,6 +388,7 @@ public class Manager : MonoBehaviour
         if (GUI.Button(Layout.Next(6, 1), "Test Difference"))
         {
             erosionBrush.brushType = ErosionBrushType.WholeMap;
+            if (heightMap == null || heightMap.Length != meshSize * meshSize) GenerateMesh();
             var difference = heightMapGenerator.TestDifference(heightMap, selectedErosionData, erosionBrush, meshSize);
             textureGenerator.Create(meshSize, difference);
         }

@@ -32,19 +32,18 @@ public static class MathExtension
         float lambda1;
         float lambda2;
 
-        float denom = (c.y - a.y);
+        // Weights from the x/z projection, where the terrain's triangles never collapse.
+        float denom = (c.z - a.z);
+        float denom2 = (b.z - a.z) * (c.x - a.x) - (b.x - a.x) * denom;
 
         {
-            float numer = a.x * denom + (rayHit.y - a.y) * (c.x - a.x) - rayHit.x * denom;
-
-
-            float denom2 = (b.y - a.y) * (c.x - a.x) - (b.x - a.x) * denom;
+            float numer = a.x * denom + (rayHit.z - a.z) * (c.x - a.x) - rayHit.x * denom;
             lambda1 = numer / denom2;
         }
 
         {
-            float numer = ((rayHit.y - a.y) - (lambda1) * (b.y - a.y));
-            lambda2 = numer / denom;
+            float numer = (rayHit.x - a.x) * (b.z - a.z) - (rayHit.z - a.z) * (b.x - a.x);
+            lambda2 = numer / denom2;
         }
 
         // Inside when both weights are non-negative and their sum is at most 1, edges included.

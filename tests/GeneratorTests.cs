@@ -96,6 +96,16 @@ public class GeneratorTests
             if (distance > reach) Assert.Equal(map[i], eroded[i]);
         }
         Assert.NotEqual(map, eroded);
+
+        // Droplets gain speed running down the ramp, so more gravity carries more sediment.
+        map = Ramp(64);
+        var lowGravity = Rain();
+        lowGravity.gravity = 1;
+        var highGravity = Rain();
+        highGravity.gravity = 20;
+        double Removed(float[] eroded) => map.Zip(eroded).Sum(p => (double)p.First - p.Second);
+        var rain = new ErosionBrush { particlesCount = 500 };
+        Assert.True(Removed(Erode(map, highGravity, rain, 64)) > 2 * Removed(Erode(map, lowGravity, rain, 64)));
     }
 
     [Fact]
@@ -167,13 +177,18 @@ public class GeneratorTests
     [Fact]
     public void RaycastHitsFrontFacesOnly()
     {
+        // The two level triangles of a grid quad, wound as TriangulationJob winds them.
         var a = new float3(0, 0, 0);
-        var b = new float3(1, 0, 0);
-        var c = new float3(0, 1, 0);
-        Assert.True(MathExtension.RaycastTriangle(a, b, c, new Ray(new Vector3(0.2f, 0.2f, 5), new Vector3(0, 0, -1)), out float distance));
+        var b = new float3(0, 0, 1);
+        var c = new float3(1, 0, 1);
+        var d = new float3(1, 0, 0);
+        var down = new Vector3(0, -1, 0);
+        Assert.True(MathExtension.RaycastTriangle(a, b, c, new Ray(new Vector3(0.2f, 5, 0.6f), down), out float distance));
         Assert.Equal(5, distance, 4);
-        Assert.False(MathExtension.RaycastTriangle(a, b, c, new Ray(new Vector3(0.8f, 0.8f, 5), new Vector3(0, 0, -1)), out _));
-        Assert.False(MathExtension.RaycastTriangle(a, b, c, new Ray(new Vector3(0.2f, 0.2f, -5), new Vector3(0, 0, 1)), out _));
+        Assert.False(MathExtension.RaycastTriangle(a, b, c, new Ray(new Vector3(0.8f, 5, 0.2f), down), out _));
+        Assert.True(MathExtension.RaycastTriangle(a, c, d, new Ray(new Vector3(0.8f, 5, 0.2f), down), out distance));
+        Assert.Equal(5, distance, 4);
+        Assert.False(MathExtension.RaycastTriangle(a, b, c, new Ray(new Vector3(0.2f, -5, 0.6f), new Vector3(0, 1, 0)), out _));
 
         // A plane tilted on both axes: height 0.3 per cell along x and 0.7 along z.
         var meshGenerator = MeshGenerator();

@@ -52,6 +52,14 @@ public class HostTests
         Assert.True(Difference(once, twice) > 0.1);
         // The same seed gives the same map and droplets; only racing writes differ.
         Assert.True(Difference(Heights(host), once) < Difference(twice, once) / 10);
+
+        // A map of another size than the slider's is made anew before it is eroded.
+        host.Command("click Mesh");
+        host.Command("set Mesh Size = 80");
+        host.Command("click Erosion");
+        host.Command("click Erode");
+        Assert.Equal(80 * 80, host.meshGenerator.mesh.vertices.Length);
+        Assert.Equal(80, host.textureGenerator.texture.width);
     }
 
     [Fact]
@@ -109,6 +117,13 @@ public class HostTests
         Assert.Equal(64, host.textureGenerator.texture.width);
         Assert.NotEqual(heightMap, host.textureGenerator.texture.GetPixels());
         Assert.Contains("Label: texture 64x64", GUI.controls);
+
+        host.Command("click Mesh");
+        host.Command("set Mesh Size = 80");
+        host.Command("click Map");
+        host.Command("click Test Difference");
+        Assert.Equal(80 * 80, host.meshGenerator.mesh.vertices.Length);
+        Assert.Equal(80, host.textureGenerator.texture.width);
     }
 
     [Fact]
