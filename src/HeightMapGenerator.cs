@@ -99,7 +99,7 @@ public class HeightMapGenerator : MonoBehaviour
         NativeArray<float> brush = CreateBrush(erosionData.particleBrushSize);
         NativeArray<int2> positions = GetRandomPositions(erosionBrush, mapSize);
         NativeArray<float> hardnessMap = CreateHardnessMap(heightMap, erosionData.useHardnessMap);
-        int mapPositionSize = erosionData.particleBrushSize * 2;
+        int brushEdgeLength = erosionData.particleBrushSize * 2;
 
         HydraulicErosionJob erosionJob = new HydraulicErosionJob
         {
@@ -115,7 +115,7 @@ public class HeightMapGenerator : MonoBehaviour
             startSpeed = erosionData.startSpeed,
             startWater = erosionData.startWater,
             brush = brush,
-            brushEdgeLength = mapPositionSize,
+            brushEdgeLength = brushEdgeLength,
             map = map,
             mapSize = mapSize,
             startPositions = positions
@@ -136,11 +136,11 @@ public class HeightMapGenerator : MonoBehaviour
     public float[] TestDifference(float[] heightMap, ErosionData erosionData, ErosionBrush erosionBrush, int mapSize)
     {
         var map = new NativeArray<float>(heightMap, Allocator.TempJob);
-        var map2 = new NativeArray<float>(heightMap, Allocator.TempJob);
+        var mainThreadMap = new NativeArray<float>(heightMap, Allocator.TempJob);
         NativeArray<float> brush = CreateBrush(erosionData.particleBrushSize);
         NativeArray<int2> positions = GetRandomPositions(erosionBrush, mapSize);
         NativeArray<float> hardnessMap = CreateHardnessMap(heightMap, erosionData.useHardnessMap);
-        int mapPositionSize = erosionData.particleBrushSize * 2;
+        int brushEdgeLength = erosionData.particleBrushSize * 2;
 
         HydraulicErosionJob erosionJob = new HydraulicErosionJob
         {
@@ -156,7 +156,7 @@ public class HeightMapGenerator : MonoBehaviour
             startSpeed = erosionData.startSpeed,
             startWater = erosionData.startWater,
             brush = brush,
-            brushEdgeLength = mapPositionSize,
+            brushEdgeLength = brushEdgeLength,
             map = map,
             mapSize = mapSize,
             startPositions = positions
@@ -164,22 +164,22 @@ public class HeightMapGenerator : MonoBehaviour
 
         // Struct copy shares every native array except the map, which is swapped for the second
         // copy.
-        HydraulicErosionJob parallelErosionJob = erosionJob;
-        parallelErosionJob.map = map2;
+        HydraulicErosionJob mainThreadErosionJob = erosionJob;
+        mainThreadErosionJob.map = mainThreadMap;
 
         JobHandle parallelJobHandle = erosionJob.Schedule(erosionBrush.particlesCount, 32);
         // Run executes on the main thread while the scheduled job works on the other map.
-        parallelErosionJob.Run(erosionBrush.particlesCount);
+        mainThreadErosionJob.Run(erosionBrush.particlesCount);
         parallelJobHandle.Complete();
 
         float[] differences = new float[heightMap.Length];
         for (int i = 0; i < differences.Length; i++)
         {
-            differences[i] = math.abs(map2[i] - map[i]);
+            differences[i] = math.abs(mainThreadMap[i] - map[i]);
         }
 
         map.Dispose();
-        map2.Dispose();
+        mainThreadMap.Dispose();
         erosionJob.Dispose();
 
         return differences;
@@ -223,13 +223,13 @@ public class HeightMapGenerator : MonoBehaviour
         erosionShader.SetFloat("startWater", erosionData.startWater);
         erosionShader.SetFloat("startSpeed", erosionData.startSpeed);
 
-        int mapPositionSise = erosionData.particleBrushSize * 2;
-        erosionShader.SetInt("brushEdgeLength", mapPositionSise);
+        int brushEdgeLength = erosionData.particleBrushSize * 2;
+        erosionShader.SetInt("brushEdgeLength", brushEdgeLength);
         erosionShader.SetInt("mapSize", mapSize);
 
         // Assumes 512 threads per group on one axis; e.g. 1000 particles dispatch 2 groups.
-        int threadGropsSize = Mathf.CeilToInt(erosionBrush.particlesCount / 512f);
-        erosionShader.Dispatch(0, threadGropsSize, 1, 1);
+        int threadGroupsSize = Mathf.CeilToInt(erosionBrush.particlesCount / 512f);
+        erosionShader.Dispatch(0, threadGroupsSize, 1, 1);
 
         mapBuffer.GetData(heightMap);
         mapBuffer.Release();
@@ -249,19 +249,19 @@ public class HeightMapGenerator : MonoBehaviour
     {
         float brushTotal = 0;
 
-        int mapPositionSize = brushRadius * 2;
+        int brushEdgeLength = brushRadius * 2;
         // Centre sits between cells so an even-sized grid is symmetric.
         float2 center = new float2(brushRadius - .5f, brushRadius - .5f);
 
-        NativeArray<float> brush = new NativeArray<float>(mapPositionSize * mapPositionSize, Allocator.TempJob);
-        for (int x = 0; x < mapPositionSize; x++)
+        NativeArray<float> brush = new NativeArray<float>(brushEdgeLength * brushEdgeLength, Allocator.TempJob);
+        for (int x = 0; x < brushEdgeLength; x++)
         {
-            for (int y = 0; y < mapPositionSize; y++)
+            for (int y = 0; y < brushEdgeLength; y++)
             {
                 // Cells farther than the radius get weight zero.
                 float brushWeight = math.max(0, brushRadius - math.length(center - new float2(x, y)));
                 brushTotal += brushWeight;
-                brush[y * mapPositionSize + x] = brushWeight;
+                brush[y * brushEdgeLength + x] = brushWeight;
             }
         }
 
@@ -293,16 +293,16 @@ public class HeightMapGenerator : MonoBehaviour
             case ErosionBrushType.Circle:
                 for (int i = 0; i < erosionBrush.particlesCount; i++)
                 {
-                    Vector2 insideUnitCircle = UnityEngine.Random.insideUnitCircle * erosionBrush.radius * 10f + erosionBrush.point;
+                    Vector2 position = UnityEngine.Random.insideUnitCircle * erosionBrush.radius * 10f + erosionBrush.point;
                     // Resamples until inside the map; a circle lying fully outside would loop
                     // forever.
-                    while (insideUnitCircle.x < 0 || insideUnitCircle.y < 0 || insideUnitCircle.x >= mapSize - 1 || insideUnitCircle.y >= mapSize - 1)
+                    while (position.x < 0 || position.y < 0 || position.x >= mapSize - 1 || position.y >= mapSize - 1)
                     {
-                        insideUnitCircle = UnityEngine.Random.insideUnitCircle * erosionBrush.radius * 10f + erosionBrush.point;
+                        position = UnityEngine.Random.insideUnitCircle * erosionBrush.radius * 10f + erosionBrush.point;
                     }
 
                     // Truncates to whole cells; coordinates are non-negative so this floors.
-                    positions[i] = new int2((float2)insideUnitCircle);
+                    positions[i] = new int2(position);
                 }
                 break;
         }
