@@ -52,11 +52,11 @@ public struct HydraulicErosionJob : IJobParallelFor, IDisposable
             // Fraction within the cell, 0..1, used as bilinear weights.
             float2 offset = pos - centerPos;
 
-            // Calculate gradinte and current height
+            // Calculate gradient and current height
             float2 gradient = CalculateGradient(centerPos, offset);
             float currentHeight = CalculateHeight(centerPos, offset);
 
-            // Calculate direction with inertia and checke it
+            // Calculate direction with inertia and check it
             dir = lerp(-gradient, dir, inertia);
             if (dir.x == 0 && dir.y == 0)
                 break;
@@ -111,11 +111,11 @@ public struct HydraulicErosionJob : IJobParallelFor, IDisposable
                         // total.
                         if (erosionPos.x >= 0 && erosionPos.x < mapSize && erosionPos.y >= 0 && erosionPos.y < mapSize)
                         {
-                            int index2 = y * brushEdgeLength + x;
-                            int brushIndex = erosionPos.y * mapSize + erosionPos.x;
+                            int brushIndex = y * brushEdgeLength + x;
+                            int mapIndex = erosionPos.y * mapSize + erosionPos.x;
                             // Hardness 0.8 leaves a fifth of the amount.
-                            float weightedErodeAmount = sedimentToErode * brush[index2] * (1 - hardnessMap[brushIndex]);
-                            map[brushIndex] -= weightedErodeAmount;
+                            float weightedErodeAmount = sedimentToErode * brush[brushIndex] * (1 - hardnessMap[mapIndex]);
+                            map[mapIndex] -= weightedErodeAmount;
                             sediment += weightedErodeAmount;
                         }
                     }
