@@ -165,7 +165,7 @@ public class Manager : MonoBehaviour
         {
             // Three indices per triangle. Before the first Generate the mesh is empty, so no job
             // is scheduled.
-            int triangleAmount = (int)meshGenerator.mesh.triangles.Length / 3;
+            int triangleAmount = meshGenerator.mesh.triangles.Length / 3;
             if (triangleAmount != 0)
             {
                 var ray = mainCamera.ScreenPointToRay(Input.mousePosition);
@@ -223,7 +223,7 @@ public class Manager : MonoBehaviour
             mapPos.x = Mathf.Lerp(0, meshSize, (hit.x / MeshGenerator.MeshScale) * 0.5f + 0.5f);
             mapPos.y = Mathf.Lerp(0, meshSize, (hit.z / MeshGenerator.MeshScale) * 0.5f + 0.5f);
 
-            erosionBrush.point = new Vector2(mapPos.x, mapPos.y);
+            erosionBrush.point = mapPos;
             erosionBrush.brushType = ErosionBrushType.Circle;
             // Runs on every frame the left button hits the mesh, so holding the button keeps
             // eroding under the brush.
@@ -369,11 +369,10 @@ public class Manager : MonoBehaviour
     {
         if (!useRandomSeed) UnityEngine.Random.InitState(seed.GetHashCode());
 
-        NoiseData noiseData = noiseDataPresets[noiseSelectionGrid.selected];
         if (useCompute)
-            heightMap = heightMapGenerator.CreateHeightMapWithCompute(noiseData, meshSize);
+            heightMap = heightMapGenerator.CreateHeightMapWithCompute(selectedNoiseData, meshSize);
         else
-            heightMap = heightMapGenerator.CreateHeightMapWithJobs(noiseData, meshSize);
+            heightMap = heightMapGenerator.CreateHeightMapWithJobs(selectedNoiseData, meshSize);
 
         textureGenerator.Create(meshSize, heightMap);
         // heightMultiplier scales only the mesh. The height map and the texture stay unscaled.
@@ -486,12 +485,12 @@ public class Manager : MonoBehaviour
         {
             for (int r = 0; r < testBatches; r++)
             {
-                long test1 = TestErosionOnce(particles[i], true);
+                long computeTime = TestErosionOnce(particles[i], true);
                 yield return null;
-                long test2 = TestErosionOnce(particles[i], false);
+                long jobTime = TestErosionOnce(particles[i], false);
                 yield return null;
 
-                testResults.Add($"{particles[i]}; {test1}; {test2};");
+                testResults.Add($"{particles[i]}; {computeTime}; {jobTime};");
             }
         }
     }
@@ -514,12 +513,12 @@ public class Manager : MonoBehaviour
         {
             for (int r = 0; r < testBatches; r++)
             {
-                long test1 = TestHeightMapOnce(mapSizes[i], true);
+                long computeTime = TestHeightMapOnce(mapSizes[i], true);
                 yield return null;
-                long test2 = TestHeightMapOnce(mapSizes[i], false);
+                long jobTime = TestHeightMapOnce(mapSizes[i], false);
                 yield return null;
 
-                testResults.Add($"{mapSizes[i]}; {test1}; {test2};");
+                testResults.Add($"{mapSizes[i]}; {computeTime}; {jobTime};");
             }
         }
     }
