@@ -47,7 +47,6 @@ public static class MathExtension
         }
 
         // Inside when both weights are non-negative and their sum is at most 1, edges included.
-        bool result = lambda1 >= 0 && lambda2 >= 0 && ((lambda1 + lambda2) <= 1);
-        return result;
+        return lambda1 >= 0 && lambda2 >= 0 && ((lambda1 + lambda2) <= 1);
     }
 }

@@ -113,7 +113,7 @@ public class MeshGenerator : MonoBehaviour
     /// </summary>
     public bool RaycastMesh(Ray ray, out float distance)
     {
-        Stopwatch stopwatch = System.Diagnostics.Stopwatch.StartNew();
+        Stopwatch stopwatch = Stopwatch.StartNew();
         var verts = mesh.vertices;
         var triangles = mesh.triangles;
         distance = float.MaxValue;

@@ -72,14 +72,14 @@ public struct PoissonSamplingJob : IJob
         int startY = math.max(0, cellY - 2);
         int endY = math.min(cellY + 2, gridSize - 1);
 
-        for (int y = startX; y <= endX; y++)
+        for (int x = startX; x <= endX; x++)
         {
-            for (int x = startY; x <= endY; x++)
+            for (int y = startY; y <= endY; y++)
             {
-                int otherPointIndex = GridCell(y, x) - 1;
+                int otherPointIndex = GridCell(x, y) - 1;
                 if (otherPointIndex != -1)
                 {
-                    float squaredDist = math.lengthsq((float2)(point - points[otherPointIndex]));
+                    float squaredDist = math.lengthsq(point - points[otherPointIndex]);
 
                     float r = pointRadius * pointRadius;
                     if (squaredDist < r)
